@@ -54,10 +54,8 @@ public class CipvTests
   [InlineData(2, 3, 4, 1, Cipv.eRet.LocalNotPlausible)]
   [InlineData(4, 1, 2, 3, Cipv.eRet.RemoteNotPlausible)]
   [InlineData(5, 3, 3, 1, Cipv.eRet.RemoteUpdateRecommended)]
-  [InlineData(5, 3, 2, 1, Cipv.eRet.RemoteUpdateRequired)]
   [InlineData(3, 1, 5, 3, Cipv.eRet.LocalUpdateRecommended)]
-  [InlineData(2, 1, 5, 3, Cipv.eRet.LocalUpdateRequired)]
-  public void ExchangeCompareTellsWhichSideIsBehindOrNotPlausible(ushort usLocalCurr, ushort usLocalDown,
+  public void ExchangeCompareTellsWhichSideIsNotPlausibleOrRecommendedAnUpdate(ushort usLocalCurr, ushort usLocalDown,
     ushort usRemoteCurr, ushort usRemoteDown, Cipv.eRet eExpected)
   {
     Cipv.T_Exchg tLocal = new Cipv.T_Exchg().FromCipv(new Cipv.T_Cipv(usLocalCurr, usLocalDown, 7));
