@@ -30,20 +30,18 @@ public class ManagementObjectSearcher : IDisposable
 
     List<ManagementBaseObject> instances = new List<ManagementBaseObject>();
     string repository = Environment.GetEnvironmentVariable("WMI_REPOSITORY");
-    string file = Path.Combine(repository ?? "", query.Groups[1].Value + ".tsv");
-    if (repository == null || !File.Exists(file))
+    string file = repository == null ? null : Path.Combine(repository, query.Groups[1].Value + ".tsv");
+    if (!File.Exists(file))
       return new ManagementObjectCollection(instances);
 
-    // LIKE: % any run of characters, _ one character, case-insensitive
-    Regex like = new Regex("^" + string.Concat(query.Groups[3].Value.Select(c => c == '%' ? ".*"
-      : c == '_' ? "." : Regex.Escape(c.ToString()))) + "$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+    // WHERE property LIKE: % any run of characters, _ one character, case-insensitive
+    Regex like = !query.Groups[2].Success ? null : new Regex("^" + string.Concat(query.Groups[3].Value.Select(
+      c => c == '%' ? ".*" : c == '_' ? "." : Regex.Escape(c.ToString()))) + "$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
     string[] lines = File.ReadAllLines(file);
     string[] names = lines[0].Split('\t');
-    bool where = query.Groups[2].Success;
     foreach (string line in lines.Skip(1)) {
       ManagementBaseObject instance = new ManagementBaseObject(names, line.Split('\t'));
-      object value = where ? instance.GetPropertyValue(query.Groups[2].Value) : null;
-      if (!where || value != null && like.IsMatch((string)value))
+      if (like == null || instance.GetPropertyValue(query.Groups[2].Value) is string value && like.IsMatch(value))
         instances.Add(instance);
     }
     return new ManagementObjectCollection(instances);
