@@ -98,6 +98,19 @@ public class CipvTests
     Assert.Equal(bExpectedSteps, bInCompSteps);
   }
 
+  [Fact]
+  public void FirstCompatibilityCountsNoStepForAnUnknownRemoteAndOneForAHistoryWithoutBlocks()
+  {
+    Cipv.T_Pair tPair = new Cipv.T_Pair(History());  // remote down compatible version still 0
+    Assert.Null(tPair.GetFirstCompatibility(out byte bInCompSteps));
+    Assert.Equal(0, bInCompSteps);
+
+    tPair = new Cipv.T_Pair(new Cipv.T_History(new Cipv.T_Cipv(1, 0, 0x11)));
+    tPair.tRemote.FromHexStr("000300020011");
+    Assert.Null(tPair.GetFirstCompatibility(out bInCompSteps));
+    Assert.Equal(1, bInCompSteps);
+  }
+
   [Theory]
   [InlineData(15062, 2022, 6, 15)]
   [InlineData(55129, 2029, 12, 15)]  // a day over 40 has 40 taken off

@@ -470,16 +470,14 @@ namespace CIPV
           CIPV.Cipv.History history = new CIPV.Cipv.History();
           atCipv = history.SplitHistory(this.pvLocal,out usAmount);
           if (usAmount != 0 && atCipv != null) {
-            // The byte starts at 0 and wraps to 255, so the first selected block brings it back to
-            // 0.
-            bInCompSteps--;
             UINT16 usCopyBlockStart;  usX = usCopyBlockStart = 0;
 
             // The scan stops once a block's down-compatible version reaches the remote one. Each
             // higher usDownCompVer starts a new block and replaces atRet.
             for (; usX < usAmount && usCopyBlockStart < this.tRemote.usDownCompVer; usX++) {
               if (atCipv[usX].usDownCompVer > usCopyBlockStart) {  // selecting new block
-                bInCompSteps++;
+                if (atRet != null)  // the first selected block is no incompatible step
+                  bInCompSteps++;
                 System.Array.Copy(atCipv,usX,atRet = new T_CIPV[usAmount - usX],0, usAmount-usX);
                 usCopyBlockStart = atRet[0].usDownCompVer;
               }
