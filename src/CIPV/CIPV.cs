@@ -2,8 +2,6 @@ using System;
 using UINT16 = System.UInt16;
 using VOID = System.Object;
 using ERET = CIPV.Cipv.eRet;
-using CIPV_T = CIPV.Cipv.T_Cipv;
-using T_CIPV = CIPV.Cipv.T_Cipv;
 
 
 /**
@@ -129,10 +127,10 @@ namespace CIPV
     private class History
     {
       /// <summary>Split and merge; do not do anything else than this here</summary>
-      public T_CIPV[] SplitHistory(VOID pvHist, out UINT16 pusAmount)
+      public T_Cipv[] SplitHistory(VOID pvHist, out UINT16 pusAmount)
       {
         T_HistoryV1 ptHist;
-        T_CIPV[ ] patCipv;
+        T_Cipv[ ] patCipv;
         UINT16 usAmount = 0;
 
         pusAmount = usAmount;
@@ -146,14 +144,14 @@ namespace CIPV
           usAmount = (UINT16)ptHist.atCipv.Length;
           // A hypothetical example: a V1 history with 2 entries gives a 3-element array, with the
           // zero terminator at [2] and pusAmount 2.
-          ptHist.atCipv.CopyTo(patCipv = new T_CIPV[usAmount + 1],0);
-          patCipv[usAmount] = new T_CIPV(new UINT16[3]);
+          ptHist.atCipv.CopyTo(patCipv = new T_Cipv[usAmount + 1],0);
+          patCipv[usAmount] = new T_Cipv(new UINT16[3]);
 
         } else if (pvHist is T_History
-                || pvHist is T_CIPV[]) {
+                || pvHist is T_Cipv[]) {
           patCipv = pvHist is T_History
             ? ((T_History)pvHist).atCipv
-            : (T_CIPV[])pvHist;
+            : (T_Cipv[])pvHist;
           usAmount = (UINT16)patCipv.Length;
 
           // Only a single trailing zero entry is dropped. A T_History built by its constructor
@@ -171,13 +169,13 @@ namespace CIPV
 
 
       /// <summary>Full history list -> only its update-history-complements-list</summary>
-      public T_CIPV[ ] GetFirstDownCompCipvOfCurrCipv(VOID pvHist)
+      public T_Cipv[ ] GetFirstDownCompCipvOfCurrCipv(VOID pvHist)
       {
         if (pvHist == null)
           return null;
 
-        T_CIPV[ ] patCipv = this.SplitHistory(pvHist, out UINT16 usAmount);
-        T_CIPV[ ] cipvpartOfHistory;
+        T_Cipv[ ] patCipv = this.SplitHistory(pvHist, out UINT16 usAmount);
+        T_Cipv[ ] cipvpartOfHistory;
 
         if (usAmount == 0)
           return null;
@@ -191,13 +189,13 @@ namespace CIPV
             break;
         }
         // This never returns an empty array, because the newest entry always matches itself.
-        System.Array.Copy(patCipv, usX, cipvpartOfHistory = new T_CIPV[usAmount - usX], 0, usAmount - usX);
+        System.Array.Copy(patCipv, usX, cipvpartOfHistory = new T_Cipv[usAmount - usX], 0, usAmount - usX);
         return cipvpartOfHistory;
       } // GetFirstDownCompCipvOfCurrCipv
 
 
       /// <summary>Cipv-last of a list, also of an empty one</summary>
-      public T_CIPV GetCurrCipv(VOID pvHist)
+      public T_Cipv GetCurrCipv(VOID pvHist)
       {
         if (pvHist != null) {
           T_Cipv[] splitHistory = this.SplitHistory(pvHist, out UINT16 usAmount);
@@ -214,23 +212,23 @@ namespace CIPV
     public class T_HistoryV1
     {
       public UINT16 usAmount;          // amount of entries
-      public CIPV_T[ ] atCipv;
+      public T_Cipv[ ] atCipv;
 
-      public T_HistoryV1(params T_CIPV[] atC)
+      public T_HistoryV1(params T_Cipv[] atC)
       {
         // usAmount is set once here and is not updated if atCipv is later replaced.
-        this.atCipv = new T_CIPV[ usAmount = (UINT16)atC.Length ];
+        this.atCipv = new T_Cipv[ usAmount = (UINT16)atC.Length ];
         atC.CopyTo(this.atCipv,0);
       }
 
 
-      public T_CIPV[ ] GetFirstDownCompCipvOfCurrCipv(VOID pvHist)
+      public T_Cipv[ ] GetFirstDownCompCipvOfCurrCipv(VOID pvHist)
       {
         return new History().GetFirstDownCompCipvOfCurrCipv(pvHist);
       }
 
 
-      public T_CIPV GetCurrCipv(VOID pvHist)
+      public T_Cipv GetCurrCipv(VOID pvHist)
       {
         return new History().GetCurrCipv(pvHist);
       }
@@ -240,32 +238,32 @@ namespace CIPV
     /// <summary>history-compound with fix element-count</summary>
     public class T_History
     {
-      public CIPV_T[ ] atCipv;
+      public T_Cipv[ ] atCipv;
 
-      public T_History(params T_CIPV[] atC)
+      public T_History(params T_Cipv[] atC)
       {
         // One extra slot holds the all-zero terminator, so atCipv.Length is one more than the
         // number of entries.
-        this.atCipv = new T_CIPV[ atC.Length + 1 ];             // history terminator below
+        this.atCipv = new T_Cipv[ atC.Length + 1 ];             // history terminator below
         atC.CopyTo(this.atCipv,0);
-        this.atCipv[atC.Length] = new T_CIPV(new UINT16[3]);  // History_End()
+        this.atCipv[atC.Length] = new T_Cipv(new UINT16[3]);  // History_End()
       }
 
 
-      public T_CIPV[ ] GetFirstDownCompCipvOfCurrCipv(VOID pvHist)
+      public T_Cipv[ ] GetFirstDownCompCipvOfCurrCipv(VOID pvHist)
       {
         return new History().GetFirstDownCompCipvOfCurrCipv(pvHist);
       }
 
 
-      public T_CIPV GetCurrCipv(VOID pvHist)
+      public T_Cipv GetCurrCipv(VOID pvHist)
       {
         return new History().GetCurrCipv(pvHist);
       }
     } // T_History
 
 
-    /// <summary>same as CIPV_T but with current and downcompatibility plus of the calculated matchcode-sum</summary>
+    /// <summary>same as T_Cipv but with current and downcompatibility plus of the calculated matchcode-sum</summary>
     public class T_Exchg
     {
       public UINT16 usCurrVer;
@@ -279,7 +277,7 @@ namespace CIPV
       }
 
 
-      public T_Exchg FromCipv(CIPV_T tCipv)
+      public T_Exchg FromCipv(T_Cipv tCipv)
       {
         this.usCurrVer = tCipv.usCurrVer;
 
@@ -292,9 +290,9 @@ namespace CIPV
 
 
       /// <summary>to a Cipv with the match code sum as its match code</summary>
-      public CIPV_T ToCipv()
+      public T_Cipv ToCipv()
       {
-        return new CIPV_T(new[] {this.usCurrVer, this.usDownCompVer,
+        return new T_Cipv(new[] {this.usCurrVer, this.usDownCompVer,
                                 this.usMatchCodeSum });
       }
 
@@ -438,7 +436,7 @@ namespace CIPV
           return ERET.LocalNotPlausible;
 
         History history = new History();
-        T_CIPV[ ] atCipv = history.SplitHistory(this.pvLocal,out UINT16 usLocalAmount);
+        T_Cipv[ ] atCipv = history.SplitHistory(this.pvLocal,out UINT16 usLocalAmount);
 
         if (usLocalAmount == 0 || atCipv == null)
           return ERET.LocalNotPlausible;
@@ -459,10 +457,10 @@ namespace CIPV
       /// <summary>Part of the local history from the first block
       /// compatible with the remote down compatible version;
       /// pbInCompSteps counts the incompatible steps up to there</summary>
-      public T_CIPV[ ] GetFirstCompatibility(out byte pbInCompSteps)
+      public T_Cipv[ ] GetFirstCompatibility(out byte pbInCompSteps)
       {
-        T_CIPV[] atCipv;
-        T_CIPV[] atRet = null;
+        T_Cipv[] atCipv;
+        T_Cipv[] atRet = null;
         UINT16 usAmount,usX;
 
         byte bInCompSteps = 0;
@@ -478,7 +476,7 @@ namespace CIPV
               if (atCipv[usX].usDownCompVer > usCopyBlockStart) {  // selecting new block
                 if (atRet != null)  // the first selected block is no incompatible step
                   bInCompSteps++;
-                System.Array.Copy(atCipv,usX,atRet = new T_CIPV[usAmount - usX],0, usAmount-usX);
+                System.Array.Copy(atCipv,usX,atRet = new T_Cipv[usAmount - usX],0, usAmount-usX);
                 usCopyBlockStart = atRet[0].usDownCompVer;
               }
             }
@@ -502,7 +500,7 @@ namespace CIPV
       public UINT16 usMonth;
       public UINT16 usDay;
 
-      public T_Date(CIPV_T tCipv,UINT16 usBaseYear)
+      public T_Date(T_Cipv tCipv,UINT16 usBaseYear)
       {
         // The decimal match code is laid out as DDMMY: the last digit is the year within the
         // decade of usBaseYear. For example, 15062 with base 2020 gives year 2022, month 6, day
