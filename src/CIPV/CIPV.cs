@@ -400,7 +400,7 @@ namespace CIPV
 
         // A limit of 0 means no limit, so every entry is added.
         if (usMaxCurrVer == 0)
-          usMaxCurrVer = 0xFFFF;
+          usMaxCurrVer = UINT16.MaxValue;
         for (UINT16 usX = 0; usX < usAmount && usX < atCipv.Length; usX++) {
           T_Cipv tCipv = atCipv[usX];
           // The loop stops at the first entry above the limit, so it relies on the history being
