@@ -357,7 +357,7 @@ namespace CIPV
       }
 
 
-      public CIPV.Cipv.T_Exchg FromHexStr(string szHexStr)
+      public T_Exchg FromHexStr(string szHexStr)
       {
         // A wrong length gives all zeros. A non-hex text of the right length makes Convert throw.
         if (szHexStr.Length != 12)
@@ -465,7 +465,7 @@ namespace CIPV
 
         byte bInCompSteps = 0;
         if (this.pvLocal != null) {
-          CIPV.Cipv.History history = new CIPV.Cipv.History();
+          History history = new History();
           atCipv = history.SplitHistory(this.pvLocal,out usAmount);
           if (usAmount != 0 && atCipv != null) {
             UINT16 usCopyBlockStart;  usX = usCopyBlockStart = 0;
